@@ -36,7 +36,7 @@ namespace installer.Tests
                 using (RegistryKey k = root.OpenSubKey(key)) return k == null ? null : k.GetValue(name);
             }
 
-            private static void Install(params String[] args)
+            private static void Run(params String[] args)
             {
                 Assert.Equal(0, example.Program.Main(args));
             }
@@ -45,7 +45,7 @@ namespace installer.Tests
             public void HandlersOpenMyPBXDialForEachScheme()
             {
                 Registry.CurrentUser.CreateSubKey("Software\\Classes\\tel\\stale").Close();
-                Install("/targetdir=C:\\Program Files\\pelvovo\\myPBX\\", "/allusers=1", "/officepresence=false");
+                Run("/targetdir=C:\\Program Files\\pelvovo\\myPBX\\", "/allusers=1", "/officepresence=false");
                 Assert.Equal(new String[]{"tel", "sip", "callto"}, pelvovo.myPBXDial.myPBXDial.handlers);
                 foreach (RegistryKey root in new RegistryKey[]{Registry.CurrentUser, Registry.LocalMachine})
                 {
@@ -65,7 +65,7 @@ namespace installer.Tests
             public void SettingsAreWrittenFromTheParameters()
             {
                 Registry.CurrentUser.CreateSubKey("Software\\pelvovo\\myPBX").SetValue("soundsEnabled", 1);
-                Install(targetdir, "/officepresence=false", "/trace=true", "/video=false", "/sounds=maybe",
+                Run(targetdir, "/officepresence=false", "/trace=true", "/video=false", "/sounds=maybe",
                     "/url=https://pbx.test/a", "/url2=https://pbx.test/b", "/autoappearoffline=15",
                     "/docking=right", "/hotkeyaction=show", "/hotkey=0x41", "/officeprovider=myPBX", "/lang=de");
                 String key = "Software\\pelvovo\\myPBX";
@@ -87,17 +87,17 @@ namespace installer.Tests
             [Fact]
             public void SettingsGoToLocalMachineOnlyForAllUsersOne()
             {
-                Install(targetdir, "/allusers=true", "/officepresence=false", "/autoappearoffline=true");
+                Run(targetdir, "/allusers=true", "/officepresence=false", "/autoappearoffline=true");
                 Assert.Equal(1, Value(Registry.CurrentUser, "Software\\pelvovo\\myPBX", "autoAppearOffline"));
                 Assert.Null(Registry.LocalMachine.OpenSubKey("Software\\pelvovo"));
-                Install(targetdir, "/allusers=1", "/officepresence=false", "/autoappearoffline=-5");
+                Run(targetdir, "/allusers=1", "/officepresence=false", "/autoappearoffline=-5");
                 Assert.Equal(0, Value(Registry.LocalMachine, "Software\\pelvovo\\myPBX", "autoAppearOffline"));
             }
 
             [Fact]
             public void NothingIsWrittenWhenEveryParameterIsEmpty()
             {
-                Install();
+                Run();
                 Assert.Null(Registry.CurrentUser.OpenSubKey("Software\\pelvovo"));
                 Assert.Null(Value(Registry.CurrentUser, runPath, "pelvovo myPBX"));
             }
@@ -105,9 +105,9 @@ namespace installer.Tests
             [Fact]
             public void AutostartSetsAndRemovesTheRunValue()
             {
-                Install(targetdir, "/officepresence=false", "/autostart=true");
+                Run(targetdir, "/officepresence=false", "/autostart=true");
                 Assert.Equal(dir + "\\myPBX.exe", Value(Registry.CurrentUser, runPath, "pelvovo myPBX"));
-                Install(targetdir, "/officepresence=false", "/autostart=false");
+                Run(targetdir, "/officepresence=false", "/autostart=false");
                 Assert.Null(Value(Registry.CurrentUser, runPath, "pelvovo myPBX"));
             }
 
@@ -115,7 +115,7 @@ namespace installer.Tests
             public void AutostartForAllUsersRemovesEachUsersRunValue()
             {
                 Registry.Users.CreateSubKey(user + "\\" + runPath).SetValue("pelvovo myPBX", "old");
-                Install(targetdir, "/allusers=1", "/officepresence=false", "/autostart=true");
+                Run(targetdir, "/allusers=1", "/officepresence=false", "/autostart=true");
                 Assert.Equal(dir + "\\myPBX.exe", Value(Registry.LocalMachine, runPath, "pelvovo myPBX"));
                 Assert.Null(Value(Registry.Users, user + "\\" + runPath, "pelvovo myPBX"));
             }
@@ -125,8 +125,8 @@ namespace installer.Tests
             {
                 Registry.Users.CreateSubKey(user + "\\" + runPath).SetValue("pelvovo myPBX", "old");
                 Registry.Users.CreateSubKey(user + "\\Software\\pelvovo\\myPBX").SetValue("URL", "old");
-                Install(targetdir, "/allusers=1", "/officepresence=false", "/autostart=true", "/trace=true");
-                Install("/u", targetdir, "/allusers=1");
+                Run(targetdir, "/allusers=1", "/officepresence=false", "/autostart=true", "/trace=true");
+                Run("/u", targetdir, "/allusers=1");
                 foreach (RegistryKey root in new RegistryKey[]{Registry.CurrentUser, Registry.LocalMachine})
                 {
                     foreach (String handler in pelvovo.myPBXDial.myPBXDial.handlers) Assert.Null(root.OpenSubKey("Software\\Classes\\" + handler));
@@ -140,9 +140,9 @@ namespace installer.Tests
             [Fact]
             public void UninstallKeepsPelvovoWhileSomethingElseIsInIt()
             {
-                Install(targetdir, "/officepresence=false", "/autostart=true", "/trace=true");
+                Run(targetdir, "/officepresence=false", "/autostart=true", "/trace=true");
                 Registry.CurrentUser.CreateSubKey("Software\\pelvovo\\other").Close();
-                Install("/u", targetdir);
+                Run("/u", targetdir);
                 Assert.Null(Registry.CurrentUser.OpenSubKey("Software\\pelvovo\\myPBX"));
                 Assert.NotNull(Registry.CurrentUser.OpenSubKey("Software\\pelvovo\\other"));
                 Assert.Null(Value(Registry.CurrentUser, runPath, "pelvovo myPBX"));
@@ -152,18 +152,18 @@ namespace installer.Tests
             public void OfficePresenceRegistersTheAddInAndUninstallDeletesItsTypeLibrary()
             {
                 File.WriteAllText(Path.Combine(dir, "myPBX.exe"), "");
-                Install(targetdir, "/lang=de");
+                Run(targetdir, "/lang=de");
                 Assert.Equal(1, Value(Registry.CurrentUser, "Software\\pelvovo\\myPBX", "officePresence"));
                 Assert.Equal("de", Value(Registry.CurrentUser, "Software\\pelvovo\\myPBX", "language"));
                 Assert.True(File.Exists(Path.Combine(dir, "myPBX.tlb")));
-                Install("/u", targetdir);
+                Run("/u", targetdir);
                 Assert.False(File.Exists(Path.Combine(dir, "myPBX.tlb")));
             }
 
             [Fact]
             public void FailedRegistrationSkipsTheLaterSettingsButNotAutostart()
             {
-                Install(targetdir, "/lang=de", "/autostart=true");
+                Run(targetdir, "/lang=de", "/autostart=true");
                 Assert.Equal(1, Value(Registry.CurrentUser, "Software\\pelvovo\\myPBX", "officePresence"));
                 Assert.Null(Value(Registry.CurrentUser, "Software\\pelvovo\\myPBX", "language"));
                 Assert.Equal(dir + "\\myPBX.exe", Value(Registry.CurrentUser, runPath, "pelvovo myPBX"));
