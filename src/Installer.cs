@@ -76,6 +76,8 @@ namespace installer
                         WriteProtocolHandler(rootWrite, handler);
                         if (isAdmin) WriteProtocolHandler(rootWriteLM, handler);
                     }
+                    rootWrite.Close();
+                    if (isAdmin) rootWriteLM.Close();
                 }
                 catch(Exception) {}
             }
@@ -133,6 +135,7 @@ namespace installer
                 // Autostart needs both "true" and a non-empty target folder, because the Run value
                 // is built from that folder.
                 bool autostart = Context.Parameters["autostart"] == "true" && Context.Parameters["targetdir"] != "";
+                Exception registerFailure = null;
 
                 // only write if there are any parameters form the msi
 
@@ -189,9 +192,10 @@ namespace installer
                         else{
                             config.SetValue("officePresence", 1);
 
-                            // register office addin
+                            // register office addin. A failure is thrown once the remaining
+                            // settings and autostart are written.
 
-                            RunRegAsm(true);
+                            try{ RunRegAsm(true); }catch(Exception e){ registerFailure = e; }
                         }
 
                         // trace settings
@@ -472,12 +476,11 @@ namespace installer
                                         try
                                         {
                                             RegistryKey userRun = users.OpenSubKey(userPath, true);
-                                            // Without throwOnMissingValue set to false this throws
-                                            // when a user has no entry. Subkeys without a Run key
-                                            // make OpenSubKey return null. Either case lands in
+                                            // A user with no entry is skipped. Subkeys without a
+                                            // Run key make OpenSubKey return null, which lands in
                                             // the per-user catch, and the loop moves on to the
                                             // next user.
-                                            userRun.DeleteValue("pelvovo myPBX");
+                                            userRun.DeleteValue("pelvovo myPBX", false);
                                             userRun.Close();
                                         }
                                         catch{}
@@ -487,6 +490,7 @@ namespace installer
                             catch{}
                         }
                     }
+                    if(registerFailure != null) throw registerFailure;
                 }
             }
 
@@ -625,9 +629,11 @@ namespace installer
                 {
                     Process process = Process.Start(regasm, arguments);
                     process.WaitForExit();
+                    int exitCode = process.ExitCode;
+                    process.Close();
                     // A non-zero exit is fatal only when registering. On uninstall the failure is
                     // ignored and removal carries on.
-                    if (process.ExitCode != 0)
+                    if (exitCode != 0)
                     {
                         if(register){
                             throw new Exception("Couldn't un-/register tlb file with reg asm '" + regasm + "'\r\n'" + arguments);

@@ -161,11 +161,11 @@ namespace installer.Tests
             }
 
             [Fact]
-            public void FailedRegistrationSkipsTheLaterSettingsButNotAutostart()
+            public void FailedRegistrationFailsTheInstallAfterWritingTheLaterSettings()
             {
-                Run(targetdir, "/lang=de", "/autostart=true");
+                Assert.Equal(1, example.Program.Main(new String[]{targetdir, "/lang=de", "/autostart=true"}));
                 Assert.Equal(1, Value(Registry.CurrentUser, "Software\\pelvovo\\myPBX", "officePresence"));
-                Assert.Null(Value(Registry.CurrentUser, "Software\\pelvovo\\myPBX", "language"));
+                Assert.Equal("de", Value(Registry.CurrentUser, "Software\\pelvovo\\myPBX", "language"));
                 Assert.Equal(dir + "\\myPBX.exe", Value(Registry.CurrentUser, runPath, "pelvovo myPBX"));
             }
         }
