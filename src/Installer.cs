@@ -510,12 +510,12 @@ namespace installer
 
                 try
                 {
-                    RegistryKey myPBX = rootKey.OpenSubKey(pelvovoPath);
-                    if(myPBX != null){
+                    RegistryKey pelvovoKey = rootKey.OpenSubKey(pelvovoPath);
+                    if(pelvovoKey != null){
                         // The shared parent key goes only when it holds no subkeys and no values.
                         // One leftover sibling key gives a count of 1 and keeps the parent.
-                        int count = myPBX.SubKeyCount + myPBX.ValueCount;
-                        myPBX.Close();
+                        int count = pelvovoKey.SubKeyCount + pelvovoKey.ValueCount;
+                        pelvovoKey.Close();
                         if(count == 0){
                             rootKey.DeleteSubKeyTree(pelvovoPath);
                         }
@@ -552,10 +552,10 @@ namespace installer
 
                                 try
                                 {
-                                    RegistryKey myPBX = users.OpenSubKey(userKeyName + "\\" + pelvovoPath);
-                                    if(myPBX != null){
-                                        int count = myPBX.SubKeyCount + myPBX.ValueCount;
-                                        myPBX.Close();
+                                    RegistryKey pelvovoKey = users.OpenSubKey(userKeyName + "\\" + pelvovoPath);
+                                    if(pelvovoKey != null){
+                                        int count = pelvovoKey.SubKeyCount + pelvovoKey.ValueCount;
+                                        pelvovoKey.Close();
                                         if(count == 0){
                                             users.DeleteSubKeyTree(userKeyName + "\\" + pelvovoPath);
                                         }
